@@ -75,6 +75,14 @@ public class MarshalCodeBuilder : MarshalByRefObject
         this._codeBuilder.ReferenceAssemblies.Add(referenceAssembly);
     }
 
+    /// <summary>
+    /// ProviderOptions reaches another domain as a copy, so options are set through this call.
+    /// </summary>
+    public void SetProviderOption(string name, string value)
+    {
+        this._codeBuilder.ProviderOptions[name] = value;
+    }
+
     public bool Parse(string fileName)
     {
         return this._codeBuilder.Parse(fileName);

@@ -126,13 +126,13 @@ namespace mash
 
                     if (referenceAssemblies != null) {
                         foreach (string referenceAssembly in referenceAssemblies) {
-                            builder.ReferenceAssemblies.Add(referenceAssembly);
+                            builder.AddReferenceAssembly(referenceAssembly);
                         }
                     }
                     
                     if (providerOptions != null) {
                         foreach (string name in providerOptions.Keys) {
-                            builder.ProviderOptions[name] = providerOptions[name];
+                            builder.SetProviderOption(name, providerOptions[name]);
                         }
                     }
 

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using Mash;
+using mash;
 using System.Drawing.Imaging;
 
 namespace mashie

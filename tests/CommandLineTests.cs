@@ -28,9 +28,10 @@ public class CommandLineTests {
   [Fact]
   public void TypedValuesAndArraysAreTheArguments() {
     string dir = Scripts.NewDir();
-    Scripts.Write(dir, "Calc.cs", "public class Calc {\n  public static int Add(int a, long b) { return (int)(a + b); }\n  public static int Sum(int[] xs, string s, bool f) { int t = s.Length; foreach (int x in xs) t += x; return f ? t + 100 : t; }\n}\n");
+    Scripts.Write(dir, "Calc.cs", "public class Calc {\n  public static int Add(int a, long b) { return (int)(a + b); }\n  public static int Sum(int[] xs, string s, bool f) { int t = s.Length; foreach (int x in xs) t += x; return f ? t + 100 : t; }\n  public static int Flags(bool[] fs, bool f) { int n = f ? 10 : 0; foreach (bool x in fs) if (x) n++; return n; }\n}\n");
     Assert.Equal(7, Scripts.Mash(dir, "Calc.cs", "-m", "Add", "-i", "2", "-l", "5").code);
     Assert.Equal(108, Scripts.Mash(dir, "Calc.cs", "-m", "Sum", "-i[]", "1", "2", "3", "-st", "ab", "--bool", "true").code);
+    Assert.Equal(12, Scripts.Mash(dir, "Calc.cs", "-m", "Flags", "-bo[]", "true", "false", "true", "-bo", "true").code);
   }
 
   [Fact]

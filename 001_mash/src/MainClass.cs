@@ -224,7 +224,7 @@ public class MainClass {
             Console.Error.WriteLine("'" + ar + "' をdouble型に変換できません。");
             return -1;
           }
-        } else if (ar2 == "-b" || ar2 == "--bool") {
+        } else if (ar2 == "-bo" || ar2 == "--bool") {
           fixArray();
           i++;
           string b = (i < argsLength) ? args[i] : "";
@@ -278,7 +278,7 @@ public class MainClass {
         } else if (ar2 == "-d[]" || ar2 == "--double[]") {
           fixArray();
           doubleArray = new List<double>();
-        } else if (ar2 == "-b[]" || ar2 == "--bool[]") {
+        } else if (ar2 == "-bo[]" || ar2 == "--bool[]") {
           fixArray();
           boolArray = new List<bool>();
         } else if (ar2 == "-st[]" || ar2 == "--string[]") {
@@ -462,8 +462,8 @@ public class MainClass {
     Console.WriteLine("  -f[] | --float[]     float配列型のn個の引数(空白区切り)");
     Console.WriteLine("  -d   | --double      double型の1個の引数");
     Console.WriteLine("  -d[] | --double[]    double配列型のn個の引数(空白区切り)");
-    Console.WriteLine("  -b   | --bool        bool型の1個の引数");
-    Console.WriteLine("  -b[] | --bool[]      bool配列型のn個の引数(空白区切り)");
+    Console.WriteLine("  -bo  | --bool        bool型の1個の引数");
+    Console.WriteLine("  -bo[]| --bool[]      bool配列型のn個の引数(空白区切り)");
     Console.WriteLine("  -st  | --string      string型の1個の引数");
     Console.WriteLine("  -st[]| --string[]    string配列型のn個の引数(空白区切り)");
     Console.WriteLine("  -cs  | --csharp      言語をC#とする");

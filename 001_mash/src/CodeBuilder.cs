@@ -71,9 +71,11 @@ public class CodeBuilder {
     // Only the result and the assembly are reset; reference assemblies, provider options and the
     // language set by earlier calls or directives carry over.
     Clear();
-    parse(fileName, source, false);
-
-    Environment.CurrentDirectory = curDir;
+    try {
+      parse(fileName, source, false);
+    } finally {
+      Environment.CurrentDirectory = curDir;
+    }
     return !_codeResult.Failed;
   }
 

@@ -23,10 +23,14 @@ public class Favorite
 		readerSettings.DtdProcessing = DtdProcessing.Prohibit;
 		readerSettings.XmlResolver = null;
 		XmlReader xmlReader = XmlReader.Create (streamReader, readerSettings);
-		Favorite r = (Favorite)serializer.Deserialize (xmlReader);
-		xmlReader.Close ();
-		streamReader.Close ();
-		fileStream.Close ();
+		Favorite r;
+		try {
+			r = (Favorite)serializer.Deserialize (xmlReader);
+		} finally {
+			xmlReader.Close ();
+			streamReader.Close ();
+			fileStream.Close ();
+		}
 		return r;
 	}
 

@@ -27,10 +27,14 @@ public class Settings
 		readerSettings.DtdProcessing = DtdProcessing.Prohibit;
 		readerSettings.XmlResolver = null;
 		XmlReader xmlReader = XmlReader.Create (streamReader, readerSettings);
-		Settings r = (Settings)serializer.Deserialize (xmlReader);
-		xmlReader.Close ();
-		streamReader.Close ();
-		fileStream.Close ();
+		Settings r;
+		try {
+			r = (Settings)serializer.Deserialize (xmlReader);
+		} finally {
+			xmlReader.Close ();
+			streamReader.Close ();
+			fileStream.Close ();
+		}
 		return r;
 	}
 

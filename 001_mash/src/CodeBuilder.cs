@@ -317,7 +317,7 @@ public class CodeBuilder {
   }
 
   // アセンブリ内のstaticメソッド-を実行
-  public object InvokeStatic(string className, string mehtodName, object[] methodParameters) {
+  public object InvokeStatic(string className, string methodName, object[] methodParameters) {
     if (_assembly == null) {
       throw new Exception("アセンブリがありません。");
     }
@@ -330,9 +330,9 @@ public class CodeBuilder {
 
     // Looks up a public method by name. If several overloads share the name, GetMethod throws
     // instead of returning null.
-    MethodInfo method = type.GetMethod(mehtodName);
+    MethodInfo method = type.GetMethod(methodName);
     if (method == null) {
-      throw new Exception("メソッド " + mehtodName + " がありません。");
+      throw new Exception("メソッド " + methodName + " がありません。");
     }
 
     // A null target requires the method to be static. Exceptions thrown by the method arrive

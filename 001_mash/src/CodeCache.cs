@@ -11,8 +11,8 @@ public class CodeCache : IDisposable {
 
   //ファイルからの作成
   public string fileName = ""; //filePath
-  public CodeCache(string newfFileName, CodeBuilder newBuilder) {
-    this.fileName = newfFileName;
+  public CodeCache(string newFileName, CodeBuilder newBuilder) {
+    this.fileName = newFileName;
     this.fromed = true;
     this.fromDate = File.GetLastWriteTime(this.fileName);
     this.source = "";
@@ -21,8 +21,8 @@ public class CodeCache : IDisposable {
 
   //ソースコードからの作成
   public string source = "";
-  public CodeCache(string newfFileName, string newSource, CodeBuilder newBuilder) {
-    this.fileName = newfFileName;
+  public CodeCache(string newFileName, string newSource, CodeBuilder newBuilder) {
+    this.fileName = newFileName;
     this.fromed = false;
     this.fromDate = new DateTime();
     this.source = newSource;

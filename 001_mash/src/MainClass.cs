@@ -97,9 +97,9 @@ public class MainClass {
             Console.Error.WriteLine(ar + " の値がありません。");
             return -1;
           }
-          byte i1;
-          if (Byte.TryParse(b, out i1)) {
-            parameters.Add(i1);
+          byte b1;
+          if (Byte.TryParse(b, out b1)) {
+            parameters.Add(b1);
           } else {
             Console.Error.WriteLine("'" + ar + "' をbyte型に変換できません。");
             return -1;

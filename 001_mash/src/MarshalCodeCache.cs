@@ -16,9 +16,9 @@ public class MarshalCodeCache : IDisposable
     public string source = "";
     public MarshalCodeProxy proxy;
 
-    public MarshalCodeCache(string newfFileName, MarshalCodeProxy newProxy)
+    public MarshalCodeCache(string newFileName, MarshalCodeProxy newProxy)
     {
-        this.fileName = newfFileName;
+        this.fileName = newFileName;
         this.fromed = true;
         // The file's write time at build time is kept and compared later; any difference forces a
         // rebuild.
@@ -27,9 +27,9 @@ public class MarshalCodeCache : IDisposable
         this.proxy = newProxy;
     }
 
-    public MarshalCodeCache(string newfFileName, string newSource, MarshalCodeProxy newProxy)
+    public MarshalCodeCache(string newFileName, string newSource, MarshalCodeProxy newProxy)
     {
-        this.fileName = newfFileName;
+        this.fileName = newFileName;
         this.fromed = false;
         this.fromDate = new DateTime();
         this.source = newSource;

@@ -92,7 +92,7 @@ namespace mash
 			MarshalCodeProxy proxy = null;
 			// Set only once the proxy is owned by a cache entry; until then the finally block
 			// unloads its domain on failure.
-			bool successed = false;
+			bool succeeded = false;
 			
 			try {
                 MarshalCodeCache cache = MarshalCodeUtility._caches.ContainsKey(fileName) ? MarshalCodeUtility._caches[fileName] : null;
@@ -151,10 +151,10 @@ namespace mash
                     cache = fromed ? new MarshalCodeCache(fileName, proxy) : new MarshalCodeCache(fileName, source, proxy);
                     MarshalCodeUtility._caches[fileName] = cache;
                     // From here the cache owns the proxy, so the finally block must not unload it.
-                    successed = true;
+                    succeeded = true;
                 } else {
                     // A cached entry is reused as is; proxy stays null so nothing is unloaded.
-                    successed = true;
+                    succeeded = true;
                 }
 				
 				if (className == "") {
@@ -175,7 +175,7 @@ namespace mash
 			} finally {
 				// Unloads the half-built domain after a compile or load failure so failed attempts
 				// do not accumulate domains.
-				if (!successed && proxy != null) {
+				if (!succeeded && proxy != null) {
 					proxy.Dispose();
 					proxy = null;
 				}

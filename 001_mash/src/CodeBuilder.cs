@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using mash;
 
 public class CodeBuilder {
-  private CodeTypes _codeType = new CodeTypes();
+  private CodeTypes _codeType = CodeTypes.Auto;
   private Assembly _assembly;
 
   public CodeBuilder() : this(CodeTypes.Auto) {

@@ -8,7 +8,7 @@ using Microsoft.JScript.Vsa;
 namespace mash
 {
     /// <summary>
-    /// Auto is the default value, so the overloads that pass 0 for the code type select it.
+    /// Auto takes the language from the file's extension.
     /// </summary>
     public enum CodeTypes : byte
     {

@@ -46,17 +46,17 @@ namespace mash
 
         public static Object Execute(string fileName)
         {
-            return Execute(fileName, "", null, 0, "", "", null, null);
+            return Execute(fileName, "", null, CodeTypes.Auto, "", "", null, null);
         }
 
         public static Object Execute(string fileName, string source)
         {
-            return Execute(fileName, source, null, 0, "", "", null, null);
+            return Execute(fileName, source, null, CodeTypes.Auto, "", "", null, null);
         }
 
         public static Object Execute(string fileName, string source, string[] referenceAssemblies)
         {
-            return Execute(fileName, source, referenceAssemblies, 0, "", "", null, null);
+            return Execute(fileName, source, referenceAssemblies, CodeTypes.Auto, "", "", null, null);
         }
 
         public static Object Execute(string fileName, string source, string[] referenceAssemblies, CodeTypes codeType)

@@ -240,7 +240,7 @@ public class CodeBuilder {
       sourceFiles.Add(source.source);
     }
 
-    //言語別コDomProviderのコードを生成
+    //言語別CodeDomProviderのコードを生成
     //.Net 3.5以上を使う場合はProviderOptions["CompilerVersion"] = "v3.5"; を追加
     CodeTypes codeType = _codeType;
     // Auto takes its language from the first source with a known extension, which is normally the
@@ -262,7 +262,7 @@ public class CodeBuilder {
     }
     CodeDomProvider provider = null;
     if (codeType == CodeTypes.JScript) {
-      provider = (_providerOptions.Count > 0) ? new Microsoft.JScript.JScriptCodeProvider() : new Microsoft.JScript.JScriptCodeProvider();
+      provider = new Microsoft.JScript.JScriptCodeProvider();
     } else if (codeType == CodeTypes.VisualBasic) {
       provider = (_providerOptions.Count > 0) ? new Microsoft.VisualBasic.VBCodeProvider(_providerOptions) : new Microsoft.VisualBasic.VBCodeProvider();
     } else {
@@ -290,7 +290,7 @@ public class CodeBuilder {
         // The in-memory compile names each source with its index before the extension. For
         // example, "x.2.cs" gives ".2", which maps back to sources[2]. If there is no number,
         // fileName stays "".
-        string ext = System.IO.Path.GetExtension(System.IO.Path.GetFileNameWithoutExtension(err.FileName));
+        string ext = Path.GetExtension(Path.GetFileNameWithoutExtension(err.FileName));
         if (ext.Length > 1) {
           int.TryParse(ext.Substring(1), out no);
         }
@@ -300,13 +300,11 @@ public class CodeBuilder {
           fileName = _codeResult.sources[no].fileName;
         }
 
-        int line = err.Line;
-
         CodeError e = new CodeError();
         e.fileName = fileName;
         e.message = err.ErrorText;
         e.no = err.ErrorNumber;
-        e.line = line;
+        e.line = err.Line;
         e.column = err.Column;
         e.isWarning = err.IsWarning;
         _codeResult.errors.items.Add(e);
@@ -316,7 +314,7 @@ public class CodeBuilder {
     }
   }
 
-  // アセンブリ内のstaticメソッド-を実行
+  // アセンブリ内のstaticメソッドを実行
   public object InvokeStatic(string className, string methodName, object[] methodParameters) {
     if (_assembly == null) {
       throw new Exception("アセンブリがありません。");

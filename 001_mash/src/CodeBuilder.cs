@@ -188,15 +188,15 @@ public class CodeBuilder {
 
     //ファイル
     if (file) {
-      CodeSource source2 = new CodeSource();
-      source2.fileName = fileName;
-      source2.source = sb.ToString();
-      source2.imported = imported;
-      if (source2.imported) {
+      CodeSource codeSource = new CodeSource();
+      codeSource.fileName = fileName;
+      codeSource.source = sb.ToString();
+      codeSource.imported = imported;
+      if (codeSource.imported) {
         // The write time is kept so CodeCache can tell when an imported file has changed.
-        source2.importDate = File.GetLastWriteTime(source2.fileName);
+        codeSource.importDate = File.GetLastWriteTime(codeSource.fileName);
       }
-      _codeResult.sources.Add(source2);
+      _codeResult.sources.Add(codeSource);
     }
 
     //参照アセンブリ
@@ -225,8 +225,8 @@ public class CodeBuilder {
           _codeResult.errors.items.Add(e);
           continue;
         }
-        string source2 = File.ReadAllText(impPath);
-        parse(impPath, source2, true);
+        string impSource = File.ReadAllText(impPath);
+        parse(impPath, impSource, true);
       }
     }
 

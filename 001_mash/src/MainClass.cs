@@ -409,8 +409,7 @@ public class MainClass {
 
       object retObj = null;
       if (isMarshal) {
-        // The empty string and null are passed straight on to Execute. The name says this variant
-        // runs in a new application domain.
+        // -mr runs the file in a new application domain.
         retObj = MarshalCodeUtility.Execute(fileName, "", null, codeType, className, methodName, arr.ToArray());
       } else {
         retObj = CodeUtility.Execute(fileName, "", null, codeType, className, methodName, arr.ToArray());
